@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+
+namespace AssistantSeika
+{
+    /// <summary>
+    /// Maps old character IDs to current ones. IDs with no entry pass through unchanged.
+    /// </summary>
+    internal class CidMap
+    {
+        public Dictionary<Int32, Int32> Map { get; set; }
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public CidMap()
+        {
+            Map = new Dictionary<Int32, Int32>();
+        }
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="mapdata"></param>
+        public CidMap(Dictionary<Int32, List<Int32>> mapdata)
+        {
+            Map = new Dictionary<Int32, Int32>();
+            // mapdata must contain key 0, or this indexer throws. An old ID listed under several
+            // keys maps to the key visited last. For example, {5:[1,2]} gives 1→5 and 2→5.
+            mapdata[0].ForEach(x => Map[x] = x);
+            foreach (KeyValuePair<Int32, List<Int32>> a in mapdata)
+            {
+                foreach(var b in  a.Value)
+                {
+                    if(!Map.ContainsKey(b))
+                    {
+                        Map.Add(b, a.Key);
+                    } else
+                    {
+                        Map[b] = a.Key;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 検索、デフォルトはそのまま
+        /// </summary>
+        /// <param name="cid"></param>
+        /// <returns></returns>
+        public Int32 ConvertCid(Int32 cid)
+        {
+            // An unknown ID is returned as is, so 9 gives 9.
+            if (!Map.ContainsKey(cid))
+            {
+                return cid;
+            }
+            return Map[cid];
+        }
+    }
+}
