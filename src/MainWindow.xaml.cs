@@ -9,7 +9,7 @@ using System.Windows.Navigation;
 using ScDriver;
 using ScDriver.VvoxBase;
 using ScFunctions;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace AssistantSeika
 {
@@ -446,6 +446,9 @@ namespace AssistantSeika
             TextBoxDelayTime.Text = AssistantSeika.Properties.Settings.Default.BasicDelayTime.ToString();
             CheckBoxTrimBlankData.IsChecked = AssistantSeika.Properties.Settings.Default.BasicTrimBlankData;
             CheckBoxResetAfterPlay.IsChecked = AssistantSeika.Properties.Settings.Default.BasicResetAfterPlay;
+            GateCon.SetParamResetAfterPlay(CheckBoxResetAfterPlay.IsChecked.Value);
+            GateCon.MMDDelayCaptureStop(CheckBoxDelayCapture.IsChecked.Value);
+            GateCon.MMDDelayCaptureStopTime(AssistantSeika.Properties.Settings.Default.BasicDelayTime);
             GateCon.MMDTrimSilentData(CheckBoxTrimBlankData.IsChecked.Value);
             GateCon.MMDUse16bitWav(AssistantSeika.Properties.Settings.Default.BasicUse16bitwav);
             // Both radio buttons are set by hand because Click handlers do not run on programmatic
@@ -600,6 +603,8 @@ namespace AssistantSeika
             KickDrvLogsRead.IsEnabled = true;
             KickDrvLogsRead.Start();
 
+            // 前回HTTPサービスを使っていたら起動する(ハンドラは別スレッドで動く)
+            GateCon.BootHttpService();
         }
 
         // タスクトレイメニューイベントハンドラ(ウインドウを元に戻す)
