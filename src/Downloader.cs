@@ -30,7 +30,7 @@ namespace AssistantSeika
         private string UserAgentFetcherStr = "AssistantSeikaFetch-5.0";
         private string UserAgentPublisherStr = "AssistantSeikaPush-5.0";
 
-        private const string urlbase = "https://updates.example/dist";
+        private readonly string urlbase = AssistantSeika.Properties.Settings.Default.ContentsBaseURL;
         private const string urlbaseRepo = @"https://updates.example/echoseika/dummy/";
 
         private const string url01 = "{0}/asinfo.json";
@@ -43,8 +43,8 @@ namespace AssistantSeika
         private string basepath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
         /// <summary>
-        /// {0} is LocalApplicationData, giving %LOCALAPPDATA%\fendaLio\asinfo.dat and so on. Writing
-        /// needs the fendaLio folder to exist.
+        /// {0} is LocalApplicationData, giving %LOCALAPPDATA%\fendaLio\asinfo.dat and so on. The
+        /// constructor creates the fendaLio folder.
         /// </summary>
         private string path01 = "{0}\\fendaLio\\asinfo.dat";
         private string path02 = "{0}\\fendaLio\\message.dat";
@@ -63,6 +63,7 @@ namespace AssistantSeika
         {
             Client = new WebClient();
             StartVersion01 = startinfover;
+            Directory.CreateDirectory(string.Format("{0}\\fendaLio", basepath));
         }
 
         public void Dispose()
@@ -505,8 +506,7 @@ namespace AssistantSeika
         /// </summary>
         public void DeleteAsContents()
         {
-            // File.Delete does not throw for an absent file, but it does throw if the fendaLio
-            // folder is missing.
+            // File.Delete does not throw for an absent file.
             File.Delete(string.Format(path01, basepath));
             File.Delete(string.Format(path02, basepath));
             File.Delete(string.Format(path03, basepath));
