@@ -122,14 +122,21 @@ namespace AssistantSeika.Tests
         public readonly List<string> Messages = new List<string>();
 
         // the fix list and the cid map as Window_Initialized hands them on
-        public readonly Dictionary<string, ScProdAvator2Driver[]> FixList = new Dictionary<string, ScProdAvator2Driver[]>()
+        public Dictionary<string, ScProdAvator2Driver[]> FixList = new Dictionary<string, ScProdAvator2Driver[]>()
         {
             { "50100", new[] { new ScProdAvator2Driver(0, "VOICEVOX", "スタブ花子（ノーマル）", 0, 0) } },
         };
-        public readonly Dictionary<int, int> CidMap = new Dictionary<int, int>() { { 40000, 50000 }, { 40001, 20000 } };
+        public Dictionary<int, int> CidMap = new Dictionary<int, int>() { { 40000, 50000 }, { 40001, 20000 } };
 
-        public EngineFixture()
+        public EngineFixture() : this(null, null)
         {
+        }
+
+        public EngineFixture(Dictionary<string, ScProdAvator2Driver[]> fixlist, Dictionary<int, int> cidmap)
+        {
+            FixList = fixlist ?? FixList;
+            CidMap = cidmap ?? CidMap;
+
             int p1 = TestHelpers.FreePort();
             Voicevox = new EngineStub(p1);
             Voicevox.Start();
