@@ -268,7 +268,7 @@ namespace AssistantSeika
             try
             {
                 Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
-                robj = (AsInfo2)ser.ReadObject(Client.OpenRead(url));
+                robj = (AsInfo2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
             {
@@ -329,7 +329,7 @@ namespace AssistantSeika
             try
             {
                 Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
-                robj = (AsInfoMessages2)ser.ReadObject(Client.OpenRead(url));
+                robj = (AsInfoMessages2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
             {
@@ -388,7 +388,7 @@ namespace AssistantSeika
             try
             {
                 Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
-                robj = (ASAvatorFixList2)ser.ReadObject(Client.OpenRead(url));
+                robj = (ASAvatorFixList2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
             {
@@ -453,7 +453,7 @@ namespace AssistantSeika
             try
             {
                 Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
-                robj = (ASAvatorCidMap2)ser.ReadObject(Client.OpenRead(url));
+                robj = (ASAvatorCidMap2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
             {

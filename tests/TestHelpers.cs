@@ -87,6 +87,7 @@ namespace AssistantSeika.Tests
                             string file = Path.Combine(Root, c.Request.Url.AbsolutePath.TrimStart('/'));
                             byte[] data = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
                             c.Response.StatusCode = File.Exists(file) ? 200 : 404;
+                            c.Response.ContentLength64 = data.Length;
                             c.Response.OutputStream.Write(data, 0, data.Length);
                             c.Response.Close();
                         }

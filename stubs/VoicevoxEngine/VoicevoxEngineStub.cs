@@ -133,7 +133,8 @@ namespace VoicevoxEngineStub
             }
             catch (Exception e)
             {
-                Answer(res, 422, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+                try { Answer(res, 422, "text/plain", Encoding.UTF8.GetBytes(e.Message)); }
+                catch (Exception) { }
             }
         }
 
