@@ -91,7 +91,9 @@ namespace ScFunctions
         // スキャン結果
         private Dictionary<int, Avator> Avators = new Dictionary<int, Avator>();
         private List<AvatorViewEntry> AvatorList = new List<AvatorViewEntry>();
+        // スキャンは一つずつ。結果の入れ替えと読み出しは ListLock で(ログ出力中に画面側を待たせない)
         private readonly object ScanLock = new object();
+        private readonly object ListLock = new object();
 
         // ドライバログ
         private readonly List<string> DrvLog = new List<string>();
@@ -250,8 +252,11 @@ namespace ScFunctions
                     }
                 }
 
-                Avators = found;
-                AvatorList = list;
+                lock (ListLock)
+                {
+                    Avators = found;
+                    AvatorList = list;
+                }
             }
         }
 
@@ -277,7 +282,7 @@ namespace ScFunctions
 
         public List<AvatorViewEntry> GetAvatorList()
         {
-            lock (ScanLock)
+            lock (ListLock)
             {
                 return new List<AvatorViewEntry>(AvatorList);
             }
@@ -287,7 +292,7 @@ namespace ScFunctions
         internal Avator FindAvator(int cid)
         {
             cid = CidMapper.ConvertCid(cid);
-            lock (ScanLock)
+            lock (ListLock)
             {
                 return Avators.ContainsKey(cid) ? Avators[cid] : null;
             }
