@@ -97,7 +97,7 @@ namespace AssistantSeika.Tests
         }
 
         [Fact]
-        public void PlaysQueueAndResetAfterPlayDropsTheWaiting()
+        public async Task PlaysQueueAndResetAfterPlayDropsTheWaiting()
         {
             using (EngineFixture f = new EngineFixture())
             {
@@ -118,8 +118,8 @@ namespace AssistantSeika.Tests
                 Task<bool>[] waiting = Enumerable.Range(0, 2).Select(_ => Task.Run(() => f.Bridge.Play(avator, Text, null))).ToArray();
                 Thread.Sleep(200);
 
-                Assert.True(first.Result);
-                Assert.All(waiting, v => Assert.False(v.Result));
+                Assert.True(await first);
+                Assert.Equal(new[] { false, false }, await Task.WhenAll(waiting));
                 Assert.Equal(3, f.Sound.PlayedList.Count);
             }
         }
