@@ -148,12 +148,14 @@ namespace ScFunctions
                 else if (route == "GET AVATOR" && path.Length == 2)
                 {
                     int cid;
-                    if (!int.TryParse(path[1], out cid) || Bridge.FindAvator(cid) == null)
+                    // 知らないCIDには空のパラメタが返る
+                    Dictionary<string, Dictionary<string, Dictionary<string, decimal>>> param = int.TryParse(path[1], out cid) ? Bridge.GetDefaultParams2(cid) : null;
+                    if (param == null || param.Count == 0)
                     {
                         Answer(res, 404, "text/plain", "unknown cid");
                         return;
                     }
-                    Answer(res, 200, "application/json", ToJson(Bridge.GetDefaultParams2(cid)));
+                    Answer(res, 200, "application/json", ToJson(param));
                 }
                 else if ((route == "POST PLAY" || route == "POST SAVE") && path.Length == 2)
                 {
