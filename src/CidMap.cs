@@ -25,11 +25,16 @@ namespace AssistantSeika
         public CidMap(Dictionary<Int32, List<Int32>> mapdata)
         {
             Map = new Dictionary<Int32, Int32>();
-            // mapdata must contain key 0, or this indexer throws. An old ID listed under several
-            // keys maps to the key visited last. For example, {5:[1,2]} gives 1→5 and 2→5.
+            // mapdata must contain key 0, or this indexer throws. Key 0 lists IDs that map to
+            // themselves, so the loop skips it. An old ID listed under several other keys maps to
+            // the key visited last. For example, {0:[7],5:[1,2]} gives 7→7, 1→5 and 2→5.
             mapdata[0].ForEach(x => Map[x] = x);
             foreach (KeyValuePair<Int32, List<Int32>> a in mapdata)
             {
+                if (a.Key == 0)
+                {
+                    continue;
+                }
                 foreach(var b in  a.Value)
                 {
                     if(!Map.ContainsKey(b))

@@ -162,6 +162,11 @@ namespace AssistantSeika
                             }
                              
                         }
+                        else
+                        {
+                            // 取得失敗はローカルのまま
+                            this.MyAsMessages = localInfoMessages;
+                        }
                     } else
                     {
                         //更新なし
@@ -204,6 +209,11 @@ namespace AssistantSeika
                         {
                             Log(string.Format("Avator Update : {0} -> {1}", localAvatorFixList.Version01, this.MyAvatorLookups.Version01));
                         }
+                        else
+                        {
+                            // 取得失敗はローカルのまま
+                            this.MyAvatorLookups = localAvatorFixList;
+                        }
                     }
                     else
                     {
@@ -233,7 +243,8 @@ namespace AssistantSeika
                     //バージョンチェック
                     if (MyAsInfo.AsContents.ContainsKey(replaceCidmapKey) && MyAsInfo.AsContents[replaceCidmapKey].Version01.CompareTo(localReplaceCidmap.Version01) > 0)
                     {
-                        this.MyAsCidLookups = LoadReplaceCidmap(MyAsInfo.AsContents[replaceCidmapKey].Id);
+                        // 取得失敗はローカルのまま
+                        this.MyAsCidLookups = LoadReplaceCidmap(MyAsInfo.AsContents[replaceCidmapKey].Id) ?? localReplaceCidmap;
                     }
                     else
                     {
@@ -267,7 +278,7 @@ namespace AssistantSeika
 
             try
             {
-                Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
+                Client.Headers[HttpRequestHeader.UserAgent] = this.UserAgentFetcherStr;
                 robj = (AsInfo2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
@@ -328,7 +339,7 @@ namespace AssistantSeika
 
             try
             {
-                Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
+                Client.Headers[HttpRequestHeader.UserAgent] = this.UserAgentFetcherStr;
                 robj = (AsInfoMessages2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
@@ -387,7 +398,7 @@ namespace AssistantSeika
 
             try
             {
-                Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
+                Client.Headers[HttpRequestHeader.UserAgent] = this.UserAgentFetcherStr;
                 robj = (ASAvatorFixList2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
@@ -452,7 +463,7 @@ namespace AssistantSeika
 
             try
             {
-                Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
+                Client.Headers[HttpRequestHeader.UserAgent] = this.UserAgentFetcherStr;
                 robj = (ASAvatorCidMap2)ser.ReadObject(new MemoryStream(Client.DownloadData(url)));
             }
             catch (Exception e)
@@ -592,12 +603,19 @@ namespace AssistantSeika
 
             try
             {
-                Client.Headers.Add(HttpRequestHeader.UserAgent, this.UserAgentFetcherStr);
+                Client.Headers[HttpRequestHeader.UserAgent] = this.UserAgentFetcherStr;
                 Client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                Client.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.GetEncoding("utf-8").GetBytes("<user>:<password>")));
+                // The account comes from the settings, and both headers leave the shared client
+                // after the request, so the downloads that follow do not carry them.
+                Client.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.GetEncoding("utf-8").GetBytes(string.Format("{0}:{1}", AssistantSeika.Properties.Settings.Default.PushUserid, AssistantSeika.Properties.Settings.Default.PushPassword))));
                 Client.UploadString(@"https://updates.example/echoseika/dummy/provingnewavatorinfo", "POST", sendtext);
             }
             catch (Exception e) { Log(string.Format("** Download info error: {0},{1},{2}", e.Message, e.InnerException?.Message, e.InnerException?.InnerException?.Message)); }
+            finally
+            {
+                Client.Headers.Remove(HttpRequestHeader.ContentType);
+                Client.Headers.Remove(HttpRequestHeader.Authorization);
+            }
         }
     }
 

@@ -273,7 +273,7 @@ namespace AssistantSeika
                         cb.Width = 150;
                         cb.HorizontalAlignment = HorizontalAlignment.Left;
                         cb.Margin = new Thickness(1, 1, 4, 1);
-                        StackPanelProductList.Children.Add(cb);
+                        prodWrapModule.Children.Add(cb);
                     }
                 }
             }
@@ -432,7 +432,7 @@ namespace AssistantSeika
             }
 
             // 製品選択チェックボックスが一つもONじゃなければスキャンを押せなくする
-            ButtonScan.IsEnabled = Prods.ProductCheckStatus.ContainsValue(true);
+            ButtonScan.IsEnabled = GateCon.GetBootDeviceList().ContainsValue(true);
 
             // 動的産製品リストにない前回チェックされていた製品リストを削除する
             Prods.ProductCheckStatus = Prods.ProductCheckStatus.Where(c => ProdCheckBoxList.ContainsKey(c.Key)).Select(k => k.Key).ToDictionary(v => v, v => Prods.ProductCheckStatus[v]);
@@ -653,7 +653,7 @@ namespace AssistantSeika
             AssistantSeika.Properties.Settings.Default.ProductCheckStatus = Prods.ToStringCheckData;
             AssistantSeika.Properties.Settings.Default.BasicAudioCaptureSwitch = CheckBoxCapture.IsChecked.Value;
             AssistantSeika.Properties.Settings.Default.BasicDelayCapture = CheckBoxDelayCapture.IsChecked.Value;
-            AssistantSeika.Properties.Settings.Default.BasicDelayTime = Int32.Parse(TextBoxDelayTime.Text);
+            AssistantSeika.Properties.Settings.Default.BasicDelayTime = CheckDelayTime();
             AssistantSeika.Properties.Settings.Default.BasicTrimBlankData = CheckBoxTrimBlankData.IsChecked.Value;
             AssistantSeika.Properties.Settings.Default.BasicResetAfterPlay = CheckBoxResetAfterPlay.IsChecked.Value;
             AssistantSeika.Properties.Settings.Default.BasicCaptureDevice = (string)ComboBoxMMDevList.SelectedItem;
@@ -1963,6 +1963,11 @@ namespace AssistantSeika
             string url = "";
             Hyperlink link = new Hyperlink();
             url = $"http://{TextBoxListenAddr.Text}:{TextBoxListenPort.Text}";
+            // An address or port that gives no URL (an empty box while typing) leaves the links as they are.
+            if (!System.Uri.TryCreate(url, UriKind.Absolute, out _))
+            {
+                return;
+            }
             link.RequestNavigate += new RequestNavigateEventHandler(Http_RequestNavigate);
             link.Inlines.Add(url);
             link.NavigateUri = new System.Uri(url);

@@ -108,6 +108,34 @@ namespace AssistantSeika.Tests
             Assert.Equal("新しい名前", Start().avator2driver["50100"][0].AvatorName);
             Assert.Contains("Avator Update : 20241201-0000 -> 20241202-0000", Logs);
             Assert.Equal(new[] { "20241202-0000" }, Versions);
+
+            // a newer index whose content files fail: the cached ones stay, in use and on disk
+            string info = Path.Combine(Served, "asinfo.json");
+            File.WriteAllText(info, File.ReadAllText(info).Replace("2024120", "2024121"));
+            foreach (string file in Directory.GetFiles(Served, "ascontent-*"))
+            {
+                File.Delete(file);
+            }
+            var (avator2driver, cidmap) = Start();
+            Assert.Equal("新しい名前", avator2driver["50100"][0].AvatorName);
+            Assert.Equal(50000, cidmap[40000]);
+            Assert.Equal(2, Messages.Count);
+            Assert.Equal("新しい名前", Start().avator2driver["50100"][0].AvatorName);
+        }
+
+        [Fact]
+        public void APushLeavesNoAccountOnTheDownloadsThatFollow()
+        {
+            using (Downloader downloader = new Downloader("20240101-0000"))
+            {
+                downloader.OnLog += e => Logs.Add(e.message);
+                downloader.OnAddMessage += Messages.Add;
+                downloader.OnVersion += Versions.Add;
+                downloader.PushAvatorInfo();
+                downloader.Load();
+            }
+            Assert.Equal(4, Server.Authorizations.Count);
+            Assert.All(Server.Authorizations, Assert.Null);
         }
 
         [Fact]

@@ -59,5 +59,13 @@ namespace AssistantSeika.Tests
                 Assert.Empty(f.Bridge.GetDefaultParams2(99999));
             }
         }
+
+        [Fact]
+        public void CidMapKeepsTheIdsListedUnderKeyZero()
+        {
+            CidMap map = new CidMap(new Dictionary<int, List<int>>() { { 0, new List<int>() { 7 } }, { 50000, new List<int>() { 40000 } } });
+            Assert.Equal(7, map.ConvertCid(7));
+            Assert.Equal(50000, map.ConvertCid(40000));
+        }
     }
 }

@@ -70,6 +70,7 @@ namespace AssistantSeika.Tests
             private readonly HttpListener Listener = new HttpListener();
             public readonly string Root;
             public readonly string Url;
+            public readonly List<string> Authorizations = new List<string>();
 
             public StaticServer(string root)
             {
@@ -84,6 +85,7 @@ namespace AssistantSeika.Tests
                         while (true)
                         {
                             HttpListenerContext c = Listener.GetContext();
+                            Authorizations.Add(c.Request.Headers["Authorization"]);
                             string file = Path.Combine(Root, c.Request.Url.AbsolutePath.TrimStart('/'));
                             byte[] data = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
                             c.Response.StatusCode = File.Exists(file) ? 200 : 404;

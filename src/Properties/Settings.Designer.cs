@@ -393,5 +393,29 @@ namespace AssistantSeika.Properties {
                 this["ContentsBaseURL"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string PushUserid {
+            get {
+                return ((string)(this["PushUserid"]));
+            }
+            set {
+                this["PushUserid"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string PushPassword {
+            get {
+                return ((string)(this["PushPassword"]));
+            }
+            set {
+                this["PushPassword"] = value;
+            }
+        }
     }
 }
