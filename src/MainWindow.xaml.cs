@@ -158,10 +158,8 @@ namespace AssistantSeika
             catch (Exception)
             {
                 // downloader failer
-                String mess01 = "AssistantSeika failer:Download Contents";
-                String mess02 = AssistantSeika.Properties.Resources.StringMessage01;
-                MessageLog(new MessageEventArgs(0, mess01));
-                MessageLog(new MessageEventArgs(0, mess02));
+                MessageLog(new MessageEventArgs(0, "AssistantSeika failer:Download Contents"));
+                MessageLog(new MessageEventArgs(0, AssistantSeika.Properties.Resources.StringMessage01));
 
                 // 失敗した場合はダウンロードコンテンツを破棄する
                 downloader.DeleteAsContents();
@@ -188,7 +186,7 @@ namespace AssistantSeika
             GateCon.OnMessage += MessageLog;
             GateCon.OnProductScan += ProdScan;
             GateCon.OnBootHttpService += BootHttpSrv;
-            GateCon.OnShutdownService += ShutdwonSrv;
+            GateCon.OnShutdownService += ShutdownSrv;
 
             // 製品選択チェックボックス作成
             foreach (KeyValuePair<string, Dictionary<EnumScDriver, string>> prod in Prods.ProductList)
@@ -390,7 +388,7 @@ namespace AssistantSeika
                 // build. Clearing the flag and saving means later starts skip the copy.
                 AssistantSeika.Properties.Settings.Default.Upgrade();
                 AssistantSeika.Properties.Settings.Default.UpgradeRequired = false;
-                AssistantSeika.Properties.Settings.Default.Save(); ;
+                AssistantSeika.Properties.Settings.Default.Save();
             }
 
             // The saved check-state string goes to Prods, and the loop below reads the result back
@@ -1258,7 +1256,7 @@ namespace AssistantSeika
         }
 
         // HTTPサービスの終了
-        private void ShutdwonSrv()
+        private void ShutdownSrv()
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
