@@ -266,12 +266,12 @@ namespace AssistantSeika
                     else
                     {
                         // 「製品数空白を作るので空白製品数分並ぶようにする」のための空白チェックボックス
-                        System.Windows.Controls.TextBlock cb = new System.Windows.Controls.TextBlock();
-                        cb.Text = "";
-                        cb.Width = 150;
-                        cb.HorizontalAlignment = HorizontalAlignment.Left;
-                        cb.Margin = new Thickness(1, 1, 4, 1);
-                        prodWrapModule.Children.Add(cb);
+                        System.Windows.Controls.TextBlock spacer = new System.Windows.Controls.TextBlock();
+                        spacer.Text = "";
+                        spacer.Width = 150;
+                        spacer.HorizontalAlignment = HorizontalAlignment.Left;
+                        spacer.Margin = new Thickness(1, 1, 4, 1);
+                        prodWrapModule.Children.Add(spacer);
                     }
                 }
             }
@@ -286,8 +286,8 @@ namespace AssistantSeika
             LabelDefaultDev2.Content = GateCon.GetMMDeviceDefaultName();
 
             // 各製品url入力欄作成
-            System.Windows.Controls.StackPanel base00 = new System.Windows.Controls.StackPanel();
-            System.Windows.Controls.Grid grid00 = new System.Windows.Controls.Grid();
+            System.Windows.Controls.StackPanel uriPanel = new System.Windows.Controls.StackPanel();
+            System.Windows.Controls.Grid uriGrid = new System.Windows.Controls.Grid();
             // curtab starts as the first URI category, so no spacer row goes above the first
             // group. A one-row blank label is inserted each time the category changes.
             string curtab = "VOICEVOX";
@@ -295,19 +295,19 @@ namespace AssistantSeika
 
             GridLengthConverter gridLengthConverter = new GridLengthConverter();
 
-            StackPanelURIOption.Children.Add(base00);
+            StackPanelURIOption.Children.Add(uriPanel);
             // 製品名、URL、リセットボタンの3カラム
-            grid00.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
-            grid00.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
-            grid00.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            uriGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            uriGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            uriGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
 
-            base00.Children.Add(grid00);
+            uriPanel.Children.Add(uriGrid);
 
             // The name and URL columns share the width equally, and the reset-button column is
             // fixed at 150.
-            grid00.ColumnDefinitions[0].Width = (GridLength)gridLengthConverter.ConvertFrom("*");
-            grid00.ColumnDefinitions[1].Width = (GridLength)gridLengthConverter.ConvertFrom("*");
-            grid00.ColumnDefinitions[2].Width = (GridLength)gridLengthConverter.ConvertFrom("150");
+            uriGrid.ColumnDefinitions[0].Width = (GridLength)gridLengthConverter.ConvertFrom("*");
+            uriGrid.ColumnDefinitions[1].Width = (GridLength)gridLengthConverter.ConvertFrom("*");
+            uriGrid.ColumnDefinitions[2].Width = (GridLength)gridLengthConverter.ConvertFrom("150");
 
             foreach (KeyValuePair<string, Dictionary<EnumScDriver, string>> prod in Prods.ProductList)
             {
@@ -321,58 +321,58 @@ namespace AssistantSeika
                         {
                             if (curtab != prod.Key)
                             {
-                                grid00.RowDefinitions.Add(new System.Windows.Controls.RowDefinition());
-                                System.Windows.Controls.Label col0 = new System.Windows.Controls.Label();
-                                col0.Content = " ";
-                                System.Windows.Controls.Grid.SetRow(col0, rowindex);
-                                System.Windows.Controls.Grid.SetColumn(col0, 0);
-                                grid00.Children.Add(col0);
+                                uriGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition());
+                                System.Windows.Controls.Label spacerLabel = new System.Windows.Controls.Label();
+                                spacerLabel.Content = " ";
+                                System.Windows.Controls.Grid.SetRow(spacerLabel, rowindex);
+                                System.Windows.Controls.Grid.SetColumn(spacerLabel, 0);
+                                uriGrid.Children.Add(spacerLabel);
                                 curtab = prod.Key;
                                 rowindex++;
                             }
-                            grid00.RowDefinitions.Add(new System.Windows.Controls.RowDefinition());
-                            System.Windows.Controls.Label col12 = new System.Windows.Controls.Label();
-                            col12.Content = prodName.Value;
-                            System.Windows.Controls.Grid.SetRow(col12, rowindex);
-                            System.Windows.Controls.Grid.SetColumn(col12, 0);
-                            grid00.Children.Add(col12);
+                            uriGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition());
+                            System.Windows.Controls.Label prodNameLabel = new System.Windows.Controls.Label();
+                            prodNameLabel.Content = prodName.Value;
+                            System.Windows.Controls.Grid.SetRow(prodNameLabel, rowindex);
+                            System.Windows.Controls.Grid.SetColumn(prodNameLabel, 0);
+                            uriGrid.Children.Add(prodNameLabel);
 
-                            System.Windows.Controls.TextBox col13 = new System.Windows.Controls.TextBox();
-                            col13.Tag = prodName.Key;
+                            System.Windows.Controls.TextBox uriTextBox = new System.Windows.Controls.TextBox();
+                            uriTextBox.Tag = prodName.Key;
                             // The text is filled before TextChanged is hooked at the end of this
                             // block, so the initial fill does not write back into UriManager.
-                            col13.Text = UriManager.GetURIString(prodName.Key);
-                            col13.VerticalContentAlignment = VerticalAlignment.Center;
-                            System.Windows.Controls.Grid.SetRow(col13, rowindex);
-                            System.Windows.Controls.Grid.SetColumn(col13, 1);
-                            grid00.Children.Add(col13);
+                            uriTextBox.Text = UriManager.GetURIString(prodName.Key);
+                            uriTextBox.VerticalContentAlignment = VerticalAlignment.Center;
+                            System.Windows.Controls.Grid.SetRow(uriTextBox, rowindex);
+                            System.Windows.Controls.Grid.SetColumn(uriTextBox, 1);
+                            uriGrid.Children.Add(uriTextBox);
 
-                            System.Windows.Controls.Button col14 = new System.Windows.Controls.Button();
-                            col14.Tag = prodName.Key;
-                            col14.Content = AssistantSeika.Properties.Resources.ButtonnameResetURL;
-                            col14.VerticalContentAlignment = VerticalAlignment.Center;
-                            col14.Width = 100;
+                            System.Windows.Controls.Button resetButton = new System.Windows.Controls.Button();
+                            resetButton.Tag = prodName.Key;
+                            resetButton.Content = AssistantSeika.Properties.Resources.ButtonnameResetURL;
+                            resetButton.VerticalContentAlignment = VerticalAlignment.Center;
+                            resetButton.Width = 100;
 
                             // This replaces the product key set a few lines up, so the button's
                             // Tag ends up as the URL text box.
                             // ButtonVoiceVoxFamilyRESTURLReset_Click depends on that and reads the
                             // key from the text box's own Tag.
-                            col14.Tag = col13;
-                            System.Windows.Controls.Grid.SetRow(col14, rowindex);
-                            System.Windows.Controls.Grid.SetColumn(col14, 2);
-                            grid00.Children.Add(col14);
+                            resetButton.Tag = uriTextBox;
+                            System.Windows.Controls.Grid.SetRow(resetButton, rowindex);
+                            System.Windows.Controls.Grid.SetColumn(resetButton, 2);
+                            uriGrid.Children.Add(resetButton);
 
-                            col13.TextChanged += new System.Windows.Controls.TextChangedEventHandler(TextBoxVoiceVoxFamilyRESTURL_TextChanged);
-                            col14.Click += new System.Windows.RoutedEventHandler(ButtonVoiceVoxFamilyRESTURLReset_Click);
+                            uriTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(TextBoxVoiceVoxFamilyRESTURL_TextChanged);
+                            resetButton.Click += new System.Windows.RoutedEventHandler(ButtonVoiceVoxFamilyRESTURLReset_Click);
 
                             // Window_Loaded indexes this dictionary with every key from
                             // UriManager.GetURIs and from the saved URIs. Each of those keys must
                             // therefore have a row here, or the indexer throws
                             // KeyNotFoundException.
-                            VoiceVoxFamilyUris.Add(prodName.Key, col13);
+                            VoiceVoxFamilyUris.Add(prodName.Key, uriTextBox);
                             rowindex++;
                         }
-                        grid00.UpdateLayout();
+                        uriGrid.UpdateLayout();
                         break;
                 }
             }
@@ -2115,12 +2115,12 @@ namespace AssistantSeika
 
                 TextBoxParamList.Clear();
                 TextBoxParamList.Text += $"{ave.cid} : {ave.AvatorName} {ave.ProdName} ({ave.Platform})\n";
-                foreach (KeyValuePair<String, Dictionary<string, Dictionary<string, decimal>>> tape in GateCon.GetDefaultParams2(ave.cid))
+                foreach (KeyValuePair<String, Dictionary<string, Dictionary<string, decimal>>> paramGroup in GateCon.GetDefaultParams2(ave.cid))
                 {
-                    if (tape.Value.Count > 0)
+                    if (paramGroup.Value.Count > 0)
                     {
-                        TextBoxParamList.Text += $"        {tape.Key}\n";
-                        foreach (KeyValuePair<string, Dictionary<string, decimal>> parm in tape.Value)
+                        TextBoxParamList.Text += $"        {paramGroup.Key}\n";
+                        foreach (KeyValuePair<string, Dictionary<string, decimal>> parm in paramGroup.Value)
                         {
                             // Every parameter entry must have "min", "max" and "step" keys, or the
                             // indexer throws. Empty groups print nothing. Example: "speed" with
