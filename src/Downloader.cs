@@ -33,12 +33,12 @@ namespace AssistantSeika
         private readonly string urlbase = AssistantSeika.Properties.Settings.Default.ContentsBaseURL;
         private const string urlbaseRepo = @"https://updates.example/echoseika/dummy/";
 
-        private const string url01 = "{0}/asinfo.json";
+        private const string urlAsInfo = "{0}/asinfo.json";
         /// <summary>
         /// {0} is urlbase and {1} is the Id from the matching AsInfo entry, so Id "abc" fetches
         /// ascontent-abc.json.
         /// </summary>
-        private const string url02 = "{0}/ascontent-{1}.json";
+        private const string urlAsContent = "{0}/ascontent-{1}.json";
 
         private string basepath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
@@ -46,10 +46,10 @@ namespace AssistantSeika
         /// {0} is LocalApplicationData, giving %LOCALAPPDATA%\fendaLio\asinfo.dat and so on. The
         /// constructor creates the fendaLio folder.
         /// </summary>
-        private string path01 = "{0}\\fendaLio\\asinfo.dat";
-        private string path02 = "{0}\\fendaLio\\message.dat";
-        private string path03 = "{0}\\fendaLio\\avatorsdef.dat";
-        private string path04 = "{0}\\fendaLio\\cidmap.dat";
+        private string pathAsInfo = "{0}\\fendaLio\\asinfo.dat";
+        private string pathAsInfoMessages = "{0}\\fendaLio\\message.dat";
+        private string pathAvatorFixList = "{0}\\fendaLio\\avatorsdef.dat";
+        private string pathReplaceCidmap = "{0}\\fendaLio\\cidmap.dat";
 
         public delegate void CallEventHandlerLogMessage(ScFunctions.MessageEventArgs e);
         public delegate void CallEventHandlerMessage(string mess);
@@ -271,7 +271,7 @@ namespace AssistantSeika
             // must both use that shape.
             settings.UseSimpleDictionaryFormat = false;
 
-            url = string.Format(url01, urlbase);
+            url = string.Format(urlAsInfo, urlbase);
             ser = new DataContractJsonSerializer(typeof(AsInfo2), settings);
 
             robj = null;
@@ -295,7 +295,7 @@ namespace AssistantSeika
         private AsInfo2 LoadLocalAsInfo()
         {
             DataContractJsonSerializer ser;
-            string filepath = string.Format(path01, basepath);
+            string filepath = string.Format(pathAsInfo, basepath);
             DataContractJsonSerializerSettings settings = new DataContractJsonSerializerSettings();
             ser = new DataContractJsonSerializer(typeof(AsInfo2), settings);
             AsInfo2 robj = null;
@@ -333,7 +333,7 @@ namespace AssistantSeika
 
             settings.UseSimpleDictionaryFormat = false;
 
-            url = string.Format(url02, urlbase, key);
+            url = string.Format(urlAsContent, urlbase, key);
             ser = new DataContractJsonSerializer(typeof(AsInfoMessages2), settings);
 
 
@@ -354,7 +354,7 @@ namespace AssistantSeika
         private AsInfoMessages2 LoadLocalAsInfoMessages()
         {
             DataContractJsonSerializer ser;
-            string filepath = string.Format(path02, basepath);
+            string filepath = string.Format(pathAsInfoMessages, basepath);
             DataContractJsonSerializerSettings settings = new DataContractJsonSerializerSettings();
             AsInfoMessages2 robj = null;
             ser = new DataContractJsonSerializer(typeof(AsInfoMessages2), settings);
@@ -391,7 +391,7 @@ namespace AssistantSeika
 
             settings.UseSimpleDictionaryFormat = false;
 
-            url = string.Format(url02, urlbase, key);
+            url = string.Format(urlAsContent, urlbase, key);
             ser = new DataContractJsonSerializer(typeof(ASAvatorFixList2), settings);
 
             robj = null;
@@ -413,7 +413,7 @@ namespace AssistantSeika
         private ASAvatorFixList2 LoadLocalAvatorFixList()
         {
             DataContractJsonSerializer ser;
-            string filepath = string.Format(path03, basepath);
+            string filepath = string.Format(pathAvatorFixList, basepath);
             DataContractJsonSerializerSettings settings = new DataContractJsonSerializerSettings();
 
             ser = new DataContractJsonSerializer(typeof(ASAvatorFixList2), settings);
@@ -454,7 +454,7 @@ namespace AssistantSeika
             DataContractJsonSerializerSettings jsonSerializerSettings = new DataContractJsonSerializerSettings();
             jsonSerializerSettings.UseSimpleDictionaryFormat = false;
 
-            url = string.Format(url02, urlbase, key);
+            url = string.Format(urlAsContent, urlbase, key);
             ser = new DataContractJsonSerializer(typeof(ASAvatorCidMap2), jsonSerializerSettings);
 
             ASAvatorCidMap2 robj = null;
@@ -483,7 +483,7 @@ namespace AssistantSeika
         private ASAvatorCidMap2 LoadLocalReplaceCidmap()
         {
             DataContractJsonSerializer ser;
-            string filepath = string.Format(path04, basepath);
+            string filepath = string.Format(pathReplaceCidmap, basepath);
             DataContractJsonSerializerSettings settings = new DataContractJsonSerializerSettings();
             ser = new DataContractJsonSerializer(typeof(ASAvatorCidMap2), settings);
 
@@ -518,10 +518,10 @@ namespace AssistantSeika
         public void DeleteAsContents()
         {
             // File.Delete does not throw for an absent file.
-            File.Delete(string.Format(path01, basepath));
-            File.Delete(string.Format(path02, basepath));
-            File.Delete(string.Format(path03, basepath));
-            File.Delete(string.Format(path04, basepath));
+            File.Delete(string.Format(pathAsInfo, basepath));
+            File.Delete(string.Format(pathAsInfoMessages, basepath));
+            File.Delete(string.Format(pathAvatorFixList, basepath));
+            File.Delete(string.Format(pathReplaceCidmap, basepath));
         }
 
         /// <summary>
@@ -539,7 +539,7 @@ namespace AssistantSeika
             // saved. FileMode.Create truncates an existing file.
             try
             {
-                filepath = string.Format(path01, basepath);
+                filepath = string.Format(pathAsInfo, basepath);
                 ser = new DataContractJsonSerializer(typeof(AsInfo2), jsonSerializerSettings);
                 using (FileStream fout = new FileStream(filepath, FileMode.Create, FileAccess.Write))
                 {
@@ -551,7 +551,7 @@ namespace AssistantSeika
             //メッセージ
             try
             {
-                filepath = string.Format(path02, basepath);
+                filepath = string.Format(pathAsInfoMessages, basepath);
                 ser = new DataContractJsonSerializer(typeof(AsInfoMessages2), jsonSerializerSettings);
                 using (FileStream fout = new FileStream(filepath, FileMode.Create, FileAccess.Write))
                 {
@@ -564,7 +564,7 @@ namespace AssistantSeika
             //アバターリスト
             try
             {
-                filepath = string.Format(path03, basepath);
+                filepath = string.Format(pathAvatorFixList, basepath);
                 ser = new DataContractJsonSerializer(typeof(ASAvatorFixList2), jsonSerializerSettings);
                 using (FileStream fout = new FileStream(filepath, FileMode.Create, FileAccess.Write))
                 {
@@ -577,7 +577,7 @@ namespace AssistantSeika
             //キャラ置き換え用マップ
             try
             {
-                filepath = string.Format(path04, basepath);
+                filepath = string.Format(pathReplaceCidmap, basepath);
                 ser = new DataContractJsonSerializer(typeof(ASAvatorCidMap2), jsonSerializerSettings);
                 using (FileStream fout = new FileStream(filepath, FileMode.Create, FileAccess.Write))
                 {
@@ -595,11 +595,7 @@ namespace AssistantSeika
         /// </summary>
         public void PushAvatorInfo()
         {
-            DataContractJsonSerializerSettings settings = new DataContractJsonSerializerSettings();
             String sendtext = "{\"key\":\"bebebe\",\"value\":\"abcdefg\"}";
-            byte[] sendBytes = Encoding.GetEncoding("utf-8").GetBytes(sendtext);
-
-            settings.UseSimpleDictionaryFormat = false;
 
             try
             {
@@ -608,7 +604,7 @@ namespace AssistantSeika
                 // The account comes from the settings, and both headers leave the shared client
                 // after the request, so the downloads that follow do not carry them.
                 Client.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.GetEncoding("utf-8").GetBytes(string.Format("{0}:{1}", AssistantSeika.Properties.Settings.Default.PushUserid, AssistantSeika.Properties.Settings.Default.PushPassword))));
-                Client.UploadString(@"https://updates.example/echoseika/dummy/provingnewavatorinfo", "POST", sendtext);
+                Client.UploadString(urlbaseRepo + "provingnewavatorinfo", "POST", sendtext);
             }
             catch (Exception e) { Log(string.Format("** Download info error: {0},{1},{2}", e.Message, e.InnerException?.Message, e.InnerException?.InnerException?.Message)); }
             finally
