@@ -29,20 +29,20 @@ namespace AssistantSeika
             // themselves, so the loop skips it. An old ID listed under several other keys maps to
             // the key visited last. For example, {0:[7],5:[1,2]} gives 7→7, 1→5 and 2→5.
             mapdata[0].ForEach(x => Map[x] = x);
-            foreach (KeyValuePair<Int32, List<Int32>> a in mapdata)
+            foreach (KeyValuePair<Int32, List<Int32>> entry in mapdata)
             {
-                if (a.Key == 0)
+                if (entry.Key == 0)
                 {
                     continue;
                 }
-                foreach(var b in  a.Value)
+                foreach(var oldCid in  entry.Value)
                 {
-                    if(!Map.ContainsKey(b))
+                    if(!Map.ContainsKey(oldCid))
                     {
-                        Map.Add(b, a.Key);
+                        Map.Add(oldCid, entry.Key);
                     } else
                     {
-                        Map[b] = a.Key;
+                        Map[oldCid] = entry.Key;
                     }
                 }
             }
