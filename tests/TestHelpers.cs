@@ -140,14 +140,14 @@ namespace AssistantSeika.Tests
             FixList = fixlist ?? FixList;
             CidMap = cidmap ?? CidMap;
 
-            int p1 = TestHelpers.FreePort();
-            Voicevox = new EngineStub(p1);
+            int voicevoxPort = TestHelpers.FreePort();
+            Voicevox = new EngineStub(voicevoxPort);
             Voicevox.Start();
-            int p2 = TestHelpers.FreePort();
-            Sharevox = new EngineStub(p2);
+            int sharevoxPort = TestHelpers.FreePort();
+            Sharevox = new EngineStub(sharevoxPort);
             Sharevox.Start();
-            VoicevoxUri = $"http://127.0.0.1:{p1}";
-            SharevoxUri = $"http://127.0.0.1:{p2}";
+            VoicevoxUri = $"http://127.0.0.1:{voicevoxPort}";
+            SharevoxUri = $"http://127.0.0.1:{sharevoxPort}";
 
             Bridge = new APIBridge("test-version", FixList, CidMap, Sound);
             Bridge.OnMessage += e => { lock (Messages) { Messages.Add(e.message); } };
